@@ -228,6 +228,48 @@ namespace DALDARA.EnergyUsageManager
         // object to share the logging information in application level
         internal static PCPELogger.PCPELogger objLogger = null;
 
+        // Names the energy usage controller uses for the constants above
+        internal const string strCurrentEnergyUsageTable = DATASET_CURRENT_ENERGY_USAGE;
+        internal const string strEnergyUsageLogTable = DATASET_ENERGY_USAGE_LOG_HISTORY;
+        internal const string strCountryToCostMapTable = DATASET_COUNTRY_2_COST_FACTOR_MAP;
+
+        internal const string strCurrentPrimaryKeyColumnName = DB_COLUMN_CURR_START_TIME;
+        internal const string strCurrentColumnEndTime = DB_COLUMN_CURR_END_TIME;
+        internal const string strCurrentColumnPercentLoad = DB_COLUMN_CURR_PERCENT_LOAD;
+        internal const string strCurrentColumnLoad = DB_COLUMN_CURR_Load;
+        internal const string strCurrentColumnDuration = DB_COLUMN_CURR_Duration;
+        internal const string strCurrentColumnEnergyConsumed = DB_COLUMN_CURR_ENERGY_CONSUMED;
+
+        internal const string strEnergyUsageLogPrimaryKeyColumnName = DB_COLUMN_LOG_DATE;
+        internal const string strEnergyUsageLogColumnEnergyConsumed = DB_COLUMN_LOG_ENERGY_CONSUMED;
+        internal const string strEnergyUsageLogColumnCost = DB_COLUMN_LOG_START_COST;
+        internal const string strEnergyUsageLogColumnEnergyCost = DB_COLUMN_LOG_ENERGY_COST;
+        internal const string strEnergyUsageLogColumnSubmittedToDALDARA = DB_COLUMN_LOG_SUBMITTED_TO_DALDARA;
+
+        internal const string strCountryPrimaryKeyColumnName = DB_COLUMN_C2C_Country;
+        internal const string strCountryColumnUnitCost = DB_COLUMN_C2C_COST_PER_UNIT;
+        internal const string strCountryColumnCo2Emissions = DB_COLUMN_C2C_CARBON_EMI_FACTOR;
+        internal const string strCountryColumnCarEmissions = DB_COLUMN_C2C_CARBON_EMI_CAR;
+        internal const string strCountryColumnTreesAbsorbtion = DB_COLUMN_C2C_TREES_FACTOR;
+        internal const string strCountryColumnBulbUsage = DB_COLUMN_C2C_CFL_ILLUM_FACTOR;
+        internal const string strCountryColumnSyncDate = DB_COLUMN_C2C_SYNC_DATE;
+        internal const string strCountryColumnCurrencySymbol = DB_COLUMN_C2C_CURRENCY_SYMBOL;
+        internal const string strCountryColumnEstimated = DB_COLUMN_C2C_ESTIMATED;
+        internal const string strCountryColumnDisplayOnLeft = DB_COLUMN_C2C_DISPLAY_LEFT;
+
+        internal const string strRegSettings = REGKEY_SETTINGS;
+        internal const string strRegWebServices = REGKEY_WEB_SERVICES;
+        internal const string strRegDaldaraUrl = REGKEY_DALDARA_WEB_SERVER;
+        internal const string strRegEnergyParams = REGKEY_SCRIPT_URL_ENERGY_PARAMS;
+        internal const string strRegEnergyUsage = REGKEY_SCRIPT_URL_ENERGY_USAGE;
+        internal const string strRegGreenFeatures = REGKEY_SCRIPT_URL_GREEN_FEATURES;
+        internal const string strRegAppDataCollection = REGKEY_APPLICATION_DATA_COLLECTION;
+        internal const string strRegisIsCostPerUnitCustomized = REGKEY_IS_COST_PER_UNIT_CUSTOMIZED;
+        internal const string strRegisGreenModeEnabled = REGKEY_IS_GREEN_MODE_ENABLED;
+        internal const string strRegClientLoadThreshold = REGKEY_CLIENT_LOAD_THRESHOLD;
+        internal const string strRegUPSOutletsTurnOnDelay = REGKEY_UPS_OUTLETS_TURN_ON_DELAY;
+        internal const string strRegUPSOutletsTurnOffDelay = REGKEY_UPS_OUTLETS_TURN_OFF_DELAY;
+
         // Created a get method to append String with Assembly Path
         internal static string GetAssemblyPath()
 

@@ -1,0 +1,76 @@
+using System;
+using System.Data;
+using Xunit;
+
+namespace DALDARA.EnergyUsageManager.Tests
+{
+    public class ServiceTests : IDisposable
+    {
+        public ServiceTests()
+        {
+            TestEnvironment.Reset();
+        }
+
+        public void Dispose()
+        {
+            TestEnvironment.StopTimers();
+        }
+
+        [Fact]
+        public void FirstStartLogsTodayAtTheCountryUnitCost()
+        {
+            TestEnvironment.RunOnThread(HostApplication.Start);
+
+            DataTable log = TestEnvironment.Query("SELECT * FROM EnergyUsageLog");
+            object usUnitCost = TestEnvironment.Query("SELECT UnitCost FROM CountryCostMap WHERE Country = 'US'").Rows[0][0];
+            Assert.Single(log.Rows);
+            Assert.Equal(DateTime.Today, log.Rows[0]["LOGDate"]);
+            Assert.Equal(usUnitCost, log.Rows[0]["Cost"]);
+            Assert.Equal(1, TestEnvironment.Key("Settings").GetValue("ApplicationStartCount"));
+            Assert.Equal("EN", TestEnvironment.Key("Settings").GetValue("ProductLanguage"));
+        }
+
+        [Fact]
+        public void LaterStartMovesEarlierRowsIntoTheirDayAndCarriesTheCustomisedCost()
+        {
+            DateTime yesterday = DateTime.Today.AddDays(-1);
+            TestEnvironment.Key("Settings").SetValue("ApplicationStartCount", 1);
+            TestEnvironment.Key("Settings").SetValue("IsCostPerUnitCustomized", 1);
+            TestEnvironment.Execute("INSERT INTO EnergyUsageLog VALUES (" + TestEnvironment.Sql(yesterday) + ", NULL, 0.2, 0, 'False')");
+            TestEnvironment.Execute("INSERT INTO CurrentEnergyUsage VALUES (" + TestEnvironment.Sql(yesterday.AddHours(8)) + ", " +
+                                    TestEnvironment.Sql(yesterday.AddHours(10)) + ", 25, 250, 2, 0.5)");
+            TestEnvironment.Execute("INSERT INTO CurrentEnergyUsage VALUES (" + TestEnvironment.Sql(yesterday.AddHours(10)) + ", " +
+                                    TestEnvironment.Sql(yesterday.AddHours(11)) + ", 25, 250, 1, 0.25)");
+
+            TestEnvironment.RunOnThread(HostApplication.Start);
+
+            Assert.Empty(TestEnvironment.Query("SELECT * FROM CurrentEnergyUsage WHERE StartTime < " + TestEnvironment.Sql(DateTime.Today)).Rows);
+            DataTable log = TestEnvironment.Query("SELECT * FROM EnergyUsageLog ORDER BY LOGDate");
+            Assert.Equal(2, log.Rows.Count);
+            Assert.Equal(0.75, (double)log.Rows[0]["EnergyConsumed"], 9);
+            Assert.Equal(0.15, (double)log.Rows[0]["EnergyCost"], 9);
+            Assert.Equal(DateTime.Today, log.Rows[1]["LOGDate"]);
+            Assert.Equal(0.2, log.Rows[1]["Cost"]);
+            Assert.Equal(2, TestEnvironment.Key("Settings").GetValue("ApplicationStartCount"));
+        }
+
+        [Fact]
+        public void StopClosesTheOpenRowAndMovesTheDayIntoTheLog()
+        {
+            DateTime now = DateTime.Now;
+            TestEnvironment.Execute("INSERT INTO CurrentEnergyUsage VALUES (" + TestEnvironment.Sql(now.AddHours(-3)) + ", " +
+                                    TestEnvironment.Sql(now.AddHours(-1)) + ", 25, 250, 2, 0.5)");
+            TestEnvironment.Execute("INSERT INTO CurrentEnergyUsage (StartTime, PercentLoad, Load) VALUES (" + TestEnvironment.Sql(now.AddHours(-1)) + ", 50, 300)");
+            TestEnvironment.RunOnThread(HostApplication.Start);
+            HostApplication.StartPollingTimer(null, null);
+
+            HostApplication.Stop(false);
+
+            Assert.Empty(TestEnvironment.Query("SELECT * FROM CurrentEnergyUsage").Rows);
+            DataRow today = TestEnvironment.Query("SELECT * FROM EnergyUsageLog").Rows[0];
+            double energy = (double)today["EnergyConsumed"];
+            Assert.InRange(energy, 0.8, 0.801);
+            Assert.Equal(energy * (double)today["Cost"], (double)today["EnergyCost"], 9);
+        }
+    }
+}
