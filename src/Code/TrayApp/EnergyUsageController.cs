@@ -425,7 +425,7 @@ namespace DALDARA.EnergyUsageManager
                     throw new ArgumentNullException("dtRowsNotSubmittedToDALDARA", "Argument is NULL.");
                 }
                 DateTime tempDate = DateTime.Now;
-                while (dtRowsNotSubmittedToDALDARA.Rows.Count > 0 && tempDate.Date <= DateTime.Now.Date && tempDate.Month <= DateTime.Now.Month && tempDate.Year <= DateTime.Now.Year)
+                while (dtRowsNotSubmittedToDALDARA.Rows.Count > 0 && tempDate.Date <= DateTime.Now.Date)
                 {
                     DataView dataView = new DataView(dtRowsNotSubmittedToDALDARA);
                     dataView.Sort = Helper.strEnergyUsageLogPrimaryKeyColumnName;
