@@ -2,7 +2,8 @@
 # EnergyUsageManager, built and run under Mono with its stand-ins.
 #   ./run.sh test    builds everything and runs the tests
 #   ./run.sh start   builds everything and starts the DALDARA Data Service; Enter stops it
-# Run data (the ODBC driver stand-in, registry, UPS status file) lives in run/, which git ignores.
+# Run data (the ODBC driver stand-in, registry, UPS status file, what the DALDARA server stand-in
+# received) lives in run/, which git ignores.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
 run="$root/run"
@@ -47,6 +48,12 @@ write_key "$pcpe/technical data" TestUsage int 1
 [ -f "$bin/EnergyLog.mdb" ] || sqlite3 "$bin/EnergyLog.mdb" < "$root/src/Code/TrayApp/EnergyLog.sql"
 export UPS_STATUS_FILE="$run/ups-status.txt"
 [ -f "$UPS_STATUS_FILE" ] || printf 'PercentLoad=25\nActivePower=600\n' > "$UPS_STATUS_FILE"
+
+# The DALDARA web server stand-in, in the background while the service runs.
+mono "$root/stubs/DaldaraServer/bin/Debug/net48/DaldaraServer.exe" "$port" "$run/DaldaraPosts.log" &
+server=$!
+trap 'kill $server 2>/dev/null' EXIT
+sleep 1
 
 cd "$bin"
 mono EnergyUsageManager.exe

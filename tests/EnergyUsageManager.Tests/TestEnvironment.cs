@@ -21,11 +21,13 @@ namespace DALDARA.EnergyUsageManager.Tests
     {
         internal static readonly string Folder = Helper.GetAssemblyPath();
         internal static readonly string DatabaseFile = Path.Combine(Folder, "EnergyLog.mdb");
+        internal static readonly string LogFile = Path.Combine(Folder, "PCPELog.txt");
 
         internal static void Reset()
         {
             StopTimers();
             File.Delete(DatabaseFile);
+            File.Delete(LogFile);
             Process sqlite = Process.Start(new ProcessStartInfo("sqlite3", "EnergyLog.mdb \".read EnergyLog.sql\"") { WorkingDirectory = Folder, UseShellExecute = false });
             sqlite.WaitForExit();
             Assert.Equal(0, sqlite.ExitCode);
@@ -91,6 +93,17 @@ namespace DALDARA.EnergyUsageManager.Tests
                 connection.Open();
                 new OdbcCommand(strSql, connection).ExecuteNonQuery();
             }
+        }
+
+        // waits up to 10 s for what another thread does
+        internal static void WaitFor(Func<bool> condition)
+        {
+            DateTime until = DateTime.Now.AddSeconds(10);
+            while (!condition() && DateTime.Now < until)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(condition());
         }
 
         // HostApplication.Start and the controller's post methods end by aborting their own thread.
