@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.IO;
 using Xunit;
 
 namespace DALDARA.EnergyUsageManager.Tests
@@ -71,6 +72,42 @@ namespace DALDARA.EnergyUsageManager.Tests
             double energy = (double)today["EnergyConsumed"];
             Assert.InRange(energy, 0.8, 0.801);
             Assert.Equal(energy * (double)today["Cost"], (double)today["EnergyCost"], 9);
+        }
+
+        [Fact]
+        public void PollerClosesTheRowAndOpensANewOneAtEachLoadChange()
+        {
+            TestEnvironment.RunOnThread(HostApplication.Start);
+            HostApplication.StartPollingTimer(null, null);
+            TestEnvironment.WaitFor(() => TestEnvironment.Query("SELECT * FROM CurrentEnergyUsage").Rows.Count == 1);
+
+            TestEnvironment.WriteUpsStatus(50, 600);
+            TestEnvironment.WaitFor(() => TestEnvironment.Query("SELECT * FROM CurrentEnergyUsage").Rows.Count == 2);
+            TestEnvironment.StopTimers();
+
+            DataTable rows = TestEnvironment.Query("SELECT * FROM CurrentEnergyUsage ORDER BY StartTime");
+            DataRow closed = rows.Rows[0];
+            DataRow opened = rows.Rows[1];
+            double hours = (double)closed["Duration"];
+            Assert.Equal(150.0, closed["Load"]);
+            Assert.Equal((((DateTime)closed["EndTime"]) - (DateTime)closed["StartTime"]).TotalHours, hours, 6);
+            Assert.Equal(150 * hours / 1000, (double)closed["EnergyConsumed"], 12);
+            Assert.Equal(new object[] { 50, 300.0, DBNull.Value }, new[] { opened["PercentLoad"], opened["Load"], opened["EndTime"] });
+        }
+
+        [Fact]
+        public void HandedOverSettingsAreWrittenToTheRegistryAndTheStoreDeleted()
+        {
+            string strStore = TestEnvironment.Folder + "/\\DaldaraTempReg";
+            Directory.CreateDirectory(strStore);
+            File.WriteAllText(strStore + "\\DALDARASettings.txt", "DALDARA_AUTOUPDATE_UPDATEAVAILABLE=1\nDALDARA_CURRENT_COUNTRY_INFO=GB\n");
+
+            TestEnvironment.RunOnThread(HostApplication.Start);
+
+            TestEnvironment.WaitFor(() => !Directory.Exists(strStore));
+            Assert.False(File.Exists(strStore + "\\DALDARASettings.txt"));
+            Assert.Equal(1, TestEnvironment.Key("Settings").GetValue("UpdatesAvailable"));
+            Assert.Equal("GB", TestEnvironment.Key("Settings").GetValue("CurrentCountryInfo"));
         }
     }
 }
