@@ -14,7 +14,7 @@ mkdir -p "$run"
 # The Microsoft Access ODBC driver stand-in, registered under the Access driver's name.
 gcc -shared -fPIC -o "$run/libaccessodbc.so" "$root/stubs/AccessOdbcDriver/access_odbc.c" \
     -DSQLITE_ODBC_LIBRARY="\"$odbcdir/libsqlite3odbc.so\"" \
-    -Wl,--no-as-needed "$odbcdir/libsqlite3odbc.so" -Wl,-rpath,"$odbcdir" -ldl
+    -Wl,--no-as-needed "$odbcdir/libsqlite3odbc.so" -Wl,-rpath,"$odbcdir" -ldl -lpthread
 printf '[Microsoft Access Driver (*.mdb)]\nDescription=Stand-in for the Microsoft Access ODBC driver\nDriver=%s\n' \
     "$run/libaccessodbc.so" > "$run/odbcinst.ini"
 export ODBCSYSINI="$run"

@@ -5,11 +5,15 @@
  * function through it), so EnergyLog.mdb is a SQLite file here. Two calls are wrapped:
  *  - SQLDriverConnect: the Access key Dbq= becomes the SQLite driver's Database=, and the
  *    Windows '\' in the path becomes '/'.
- *  - SQLBindParameter: a SQL_C_DOUBLE parameter is rounded to the 15 significant digits the
- *    SQLite driver reads doubles back with, so that the WHERE of an update or delete, which
- *    compares every original value, finds the row that was written.
+ *  - SQLExecute and SQLExecDirect: each SQL_C_DOUBLE parameter bound to the statement is rounded
+ *    to the 15 significant digits the SQLite driver reads doubles back with, so that the WHERE of
+ *    an update or delete, which compares every original value, finds the row that was written.
+ *    Mono writes a parameter's value into its buffer again after SQLBindParameter, so the
+ *    rounding is done when the statement runs; SQLBindParameter only notes the double buffers,
+ *    and SQLFreeStmt and SQLFreeHandle forget those of a statement that is reset or freed.
  */
 #include <dlfcn.h>
+#include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -73,6 +77,70 @@ SQLRETURN SQL_API SQLDriverConnect(SQLHDBC hdbc, SQLHWND hwnd, SQLCHAR *connIn, 
     return result;
 }
 
+/* the double parameters bound to each statement */
+typedef struct
+{
+    SQLHSTMT hstmt;
+    SQLUSMALLINT parameterNumber;
+    double *parameterValue;
+} BoundDouble;
+
+static BoundDouble *boundDoubles = NULL;
+static size_t boundDoubleCount = 0;
+static pthread_mutex_t boundDoublesLock = PTHREAD_MUTEX_INITIALIZER;
+
+/* forgets the statement's double parameters: all of them, or the one numbered parameterNumber */
+static void ForgetBoundDoubles(SQLHSTMT hstmt, SQLUSMALLINT parameterNumber)
+{
+    size_t i = 0;
+    pthread_mutex_lock(&boundDoublesLock);
+    while (i < boundDoubleCount)
+    {
+        if (boundDoubles[i].hstmt == hstmt && (parameterNumber == 0 || boundDoubles[i].parameterNumber == parameterNumber))
+        {
+            boundDoubles[i] = boundDoubles[--boundDoubleCount];
+        }
+        else
+        {
+            i++;
+        }
+    }
+    pthread_mutex_unlock(&boundDoublesLock);
+}
+
+static void RememberBoundDouble(SQLHSTMT hstmt, SQLUSMALLINT parameterNumber, double *parameterValue)
+{
+    BoundDouble *grown;
+    ForgetBoundDoubles(hstmt, parameterNumber);
+    pthread_mutex_lock(&boundDoublesLock);
+    grown = realloc(boundDoubles, (boundDoubleCount + 1) * sizeof(BoundDouble));
+    if (grown != NULL)
+    {
+        boundDoubles = grown;
+        boundDoubles[boundDoubleCount].hstmt = hstmt;
+        boundDoubles[boundDoubleCount].parameterNumber = parameterNumber;
+        boundDoubles[boundDoubleCount].parameterValue = parameterValue;
+        boundDoubleCount++;
+    }
+    pthread_mutex_unlock(&boundDoublesLock);
+}
+
+static void RoundBoundDoubles(SQLHSTMT hstmt)
+{
+    size_t i;
+    char strDouble[32];
+    pthread_mutex_lock(&boundDoublesLock);
+    for (i = 0; i < boundDoubleCount; i++)
+    {
+        if (boundDoubles[i].hstmt == hstmt)
+        {
+            snprintf(strDouble, sizeof(strDouble), "%.15g", *boundDoubles[i].parameterValue);
+            *boundDoubles[i].parameterValue = strtod(strDouble, NULL);
+        }
+    }
+    pthread_mutex_unlock(&boundDoublesLock);
+}
+
 SQLRETURN SQL_API SQLBindParameter(SQLHSTMT hstmt, SQLUSMALLINT parameterNumber, SQLSMALLINT inputOutputType,
                                    SQLSMALLINT valueType, SQLSMALLINT parameterType, SQLULEN columnSize,
                                    SQLSMALLINT decimalDigits, SQLPOINTER parameterValue, SQLLEN bufferLength,
@@ -88,10 +156,50 @@ SQLRETURN SQL_API SQLBindParameter(SQLHSTMT hstmt, SQLUSMALLINT parameterNumber,
     }
     if (valueType == SQL_C_DOUBLE && parameterValue != NULL)
     {
-        char strDouble[32];
-        snprintf(strDouble, sizeof(strDouble), "%.15g", *(double *)parameterValue);
-        *(double *)parameterValue = strtod(strDouble, NULL);
+        RememberBoundDouble(hstmt, parameterNumber, (double *)parameterValue);
+    }
+    else
+    {
+        ForgetBoundDoubles(hstmt, parameterNumber);
     }
     return realBindParameter(hstmt, parameterNumber, inputOutputType, valueType, parameterType, columnSize,
                              decimalDigits, parameterValue, bufferLength, lengthOrIndicator);
+}
+
+SQLRETURN SQL_API SQLExecute(SQLHSTMT hstmt)
+{
+    typedef SQLRETURN (*ExecuteFunction)(SQLHSTMT);
+    ExecuteFunction realExecute = (ExecuteFunction)GetRealFunction("SQLExecute");
+    RoundBoundDoubles(hstmt);
+    return (realExecute == NULL) ? SQL_ERROR : realExecute(hstmt);
+}
+
+SQLRETURN SQL_API SQLExecDirect(SQLHSTMT hstmt, SQLCHAR *statementText, SQLINTEGER textLength)
+{
+    typedef SQLRETURN (*ExecDirectFunction)(SQLHSTMT, SQLCHAR *, SQLINTEGER);
+    ExecDirectFunction realExecDirect = (ExecDirectFunction)GetRealFunction("SQLExecDirect");
+    RoundBoundDoubles(hstmt);
+    return (realExecDirect == NULL) ? SQL_ERROR : realExecDirect(hstmt, statementText, textLength);
+}
+
+SQLRETURN SQL_API SQLFreeStmt(SQLHSTMT hstmt, SQLUSMALLINT option)
+{
+    typedef SQLRETURN (*FreeStmtFunction)(SQLHSTMT, SQLUSMALLINT);
+    FreeStmtFunction realFreeStmt = (FreeStmtFunction)GetRealFunction("SQLFreeStmt");
+    if (option == SQL_DROP || option == SQL_RESET_PARAMS)
+    {
+        ForgetBoundDoubles(hstmt, 0);
+    }
+    return (realFreeStmt == NULL) ? SQL_ERROR : realFreeStmt(hstmt, option);
+}
+
+SQLRETURN SQL_API SQLFreeHandle(SQLSMALLINT handleType, SQLHANDLE handle)
+{
+    typedef SQLRETURN (*FreeHandleFunction)(SQLSMALLINT, SQLHANDLE);
+    FreeHandleFunction realFreeHandle = (FreeHandleFunction)GetRealFunction("SQLFreeHandle");
+    if (handleType == SQL_HANDLE_STMT)
+    {
+        ForgetBoundDoubles(handle, 0);
+    }
+    return (realFreeHandle == NULL) ? SQL_ERROR : realFreeHandle(handleType, handle);
 }
