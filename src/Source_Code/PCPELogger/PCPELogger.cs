@@ -55,8 +55,12 @@ namespace DALDARA.PCPELogger
         {
             lock (objLock)
             {
-                File.AppendAllText(strLogFile, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + strLevel + " " +
-                                   strClassName + "." + strMethodName + ": " + strMessage + Environment.NewLine);
+                // shared for reading and writing, so that a reader of the log never stops the next entry
+                using (StreamWriter writer = new StreamWriter(new FileStream(strLogFile, FileMode.Append, FileAccess.Write, FileShare.ReadWrite)))
+                {
+                    writer.WriteLine(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff") + " " + strLevel + " " +
+                                     strClassName + "." + strMethodName + ": " + strMessage);
+                }
             }
         }
     }
