@@ -53,13 +53,28 @@ namespace DALDARA.EnergyUsageManager.Tests
 
         private static string Logged()
         {
-            return File.Exists(TestEnvironment.LogFile) ? File.ReadAllText(TestEnvironment.LogFile) : string.Empty;
+            if (!File.Exists(TestEnvironment.LogFile))
+            {
+                return string.Empty;
+            }
+            // shared for writing, so that the logger can go on appending while the test reads
+            using (StreamReader reader = new StreamReader(new FileStream(TestEnvironment.LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+
+        // Start ends by handing the green configuration to a post thread; its outcome is logged.
+        private static void StartAndWaitForTheGreenPost()
+        {
+            TestEnvironment.RunOnThread(HostApplication.Start);
+            TestEnvironment.WaitFor(() => Logged().Contains("information to DALDARA was") || Logged().Contains("is either null or invalid"));
         }
 
         [Fact]
         public void StartSynchronisesTheCountryFactorsFromTheServer()
         {
-            TestEnvironment.RunOnThread(HostApplication.Start);
+            StartAndWaitForTheGreenPost();
 
             DataRow us = TestEnvironment.Query("SELECT * FROM CountryCostMap WHERE Country = 'US'").Rows[0];
             Assert.Equal(new object[] { 0.1748, 0.367, 0.4, 22.0, 14.0, DateTime.Today },
@@ -72,7 +87,7 @@ namespace DALDARA.EnergyUsageManager.Tests
             TestEnvironment.Key("Settings").SetValue("IsCostPerUnitCustomized", 1);
             TestEnvironment.Execute("UPDATE CountryCostMap SET UnitCost = 0.3 WHERE Country = 'US'");
 
-            TestEnvironment.RunOnThread(HostApplication.Start);
+            StartAndWaitForTheGreenPost();
 
             DataRow us = TestEnvironment.Query("SELECT * FROM CountryCostMap WHERE Country = 'US'").Rows[0];
             Assert.Equal(0.3, us["UnitCost"]);
@@ -82,9 +97,9 @@ namespace DALDARA.EnergyUsageManager.Tests
         [Fact]
         public void StartSubmitsTheGreenConfiguration()
         {
-            TestEnvironment.RunOnThread(HostApplication.Start);
+            StartAndWaitForTheGreenPost();
 
-            TestEnvironment.WaitFor(() => Logged().Contains("Posting green mode status and client load threshold information to DALDARA was successful."));
+            Assert.Contains("Posting green mode status and client load threshold information to DALDARA was successful.", Logged());
             Assert.Contains("POST /greenfeatures.php MasterControlled=1&ClientLoadThreshold=20&ControlledTurnOnDelay=30&ControlledTurnOffDelay=60 -> 1", Received());
         }
 
@@ -93,9 +108,9 @@ namespace DALDARA.EnergyUsageManager.Tests
         {
             TestEnvironment.Key("Settings").SetValue("UPSOutletsTurnOffDelay", -5);
 
-            TestEnvironment.RunOnThread(HostApplication.Start);
+            StartAndWaitForTheGreenPost();
 
-            TestEnvironment.WaitFor(() => Logged().Contains("'upsConfigParamsObject' is either null or invalid"));
+            Assert.Contains("'upsConfigParamsObject' is either null or invalid", Logged());
             Assert.DoesNotContain("greenfeatures", Received());
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using Xunit;
 
 namespace DALDARA.EnergyUsageManager.Tests
@@ -90,9 +91,30 @@ namespace DALDARA.EnergyUsageManager.Tests
             DataRow opened = rows.Rows[1];
             double hours = (double)closed["Duration"];
             Assert.Equal(150.0, closed["Load"]);
-            Assert.Equal((((DateTime)closed["EndTime"]) - (DateTime)closed["StartTime"]).TotalHours, hours, 6);
+            Assert.Equal((((DateTime)closed["EndTime"]) - (DateTime)closed["StartTime"]).TotalHours, hours, 0.000001);
             Assert.Equal(150 * hours / 1000, (double)closed["EnergyConsumed"], 12);
             Assert.Equal(new object[] { 50, 300.0, DBNull.Value }, new[] { opened["PercentLoad"], opened["Load"], opened["EndTime"] });
+        }
+
+        [Fact]
+        public void AChangeOfDateMovesTheEarlierRowsIntoTheirDay()
+        {
+            DateTime yesterday = DateTime.Today.AddDays(-1);
+            TestEnvironment.Execute("INSERT INTO EnergyUsageLog VALUES (" + TestEnvironment.Sql(yesterday) + ", NULL, 0.2, 0, 'False')");
+            TestEnvironment.Execute("INSERT INTO CurrentEnergyUsage (StartTime, PercentLoad, Load) VALUES (" + TestEnvironment.Sql(yesterday.AddHours(21)) + ", 25, 150)");
+            TestEnvironment.RunOnThread(HostApplication.Start);
+            typeof(HostApplication).GetField("serviceStartDateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, yesterday.AddHours(23));
+            double minimumHours = (DateTime.Now - yesterday.AddHours(21)).TotalHours;
+
+            HostApplication.StartPollingTimer(null, null);
+            TestEnvironment.WaitFor(() => TestEnvironment.Query("SELECT * FROM CurrentEnergyUsage WHERE StartTime < " + TestEnvironment.Sql(DateTime.Today)).Rows.Count == 0);
+            TestEnvironment.StopTimers();
+
+            DataRow day = TestEnvironment.Query("SELECT * FROM EnergyUsageLog WHERE LOGDate = " + TestEnvironment.Sql(yesterday)).Rows[0];
+            double energy = (double)day["EnergyConsumed"];
+            Assert.InRange(energy, 0.15 * minimumHours, 0.15 * (DateTime.Now - yesterday.AddHours(21)).TotalHours);
+            Assert.Equal(energy * 0.2, (double)day["EnergyCost"], 9);
+            Assert.Equal(25, TestEnvironment.Query("SELECT PercentLoad FROM CurrentEnergyUsage").Rows[0][0]);
         }
 
         [Fact]

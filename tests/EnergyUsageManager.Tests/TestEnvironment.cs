@@ -22,6 +22,7 @@ namespace DALDARA.EnergyUsageManager.Tests
         internal static readonly string Folder = Helper.GetAssemblyPath();
         internal static readonly string DatabaseFile = Path.Combine(Folder, "EnergyLog.mdb");
         internal static readonly string LogFile = Path.Combine(Folder, "PCPELog.txt");
+        private static readonly FieldInfo ControllerField = typeof(EnergyUsageController).GetField("dbControllerSelfReff", BindingFlags.NonPublic | BindingFlags.Static);
 
         internal static void Reset()
         {
@@ -43,7 +44,7 @@ namespace DALDARA.EnergyUsageManager.Tests
             settings.SetValue("IsCostPerUnitCustomized", 0);
 
             WriteUpsStatus(25, 600);
-            typeof(EnergyUsageController).GetField("dbControllerSelfReff", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            ControllerField.SetValue(null, null);
             Helper.blnIsFirstTimePoll = true;
         }
 
@@ -57,6 +58,15 @@ namespace DALDARA.EnergyUsageManager.Tests
                 }
             }
             Helper.currStatusPollingTimer = null;
+
+            // a poll already running holds the controller's lock until it ends
+            object controller = ControllerField.GetValue(null);
+            if (controller != null)
+            {
+                lock (controller)
+                {
+                }
+            }
         }
 
         internal static RegistryKey Key(string subKey)
