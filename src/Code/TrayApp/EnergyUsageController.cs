@@ -1871,7 +1871,7 @@ namespace DALDARA.EnergyUsageManager
                                     string strFilterCriteriaLogDateLess = Helper.strEnergyUsageLogPrimaryKeyColumnName + " < " + "'" + strCurrentLogDate + "'";
                                     costPerUnitFilteredRows.RowFilter = strFilterCriteriaLogDateLess;
 
-                                    if (costPerUnitFilteredRows != null)
+                                    if (costPerUnitFilteredRows != null && costPerUnitFilteredRows.Count > 0)
                                     {
                                         costPerUnitFilteredRows.Sort = Helper.strEnergyUsageLogPrimaryKeyColumnName;
                                         double existingCost = Convert.ToDouble(costPerUnitFilteredRows[costPerUnitFilteredRows.Count - 1].Row[Helper.strEnergyUsageLogColumnCost]);
