@@ -51,24 +51,11 @@ namespace DALDARA.EnergyUsageManager.Tests
             return File.Exists(RecordFile) ? File.ReadAllText(RecordFile) : string.Empty;
         }
 
-        private static string Logged()
-        {
-            if (!File.Exists(TestEnvironment.LogFile))
-            {
-                return string.Empty;
-            }
-            // shared for writing, so that the logger can go on appending while the test reads
-            using (StreamReader reader = new StreamReader(new FileStream(TestEnvironment.LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                return reader.ReadToEnd();
-            }
-        }
-
         // Start ends by handing the green configuration to a post thread; its outcome is logged.
         private static void StartAndWaitForTheGreenPost()
         {
             TestEnvironment.RunOnThread(HostApplication.Start);
-            TestEnvironment.WaitFor(() => Logged().Contains("information to DALDARA was") || Logged().Contains("is either null or invalid"));
+            TestEnvironment.WaitFor(() => TestEnvironment.Logged().Contains("information to DALDARA was") || TestEnvironment.Logged().Contains("is either null or invalid"));
         }
 
         [Fact]
@@ -99,7 +86,7 @@ namespace DALDARA.EnergyUsageManager.Tests
         {
             StartAndWaitForTheGreenPost();
 
-            Assert.Contains("Posting green mode status and client load threshold information to DALDARA was successful.", Logged());
+            Assert.Contains("Posting green mode status and client load threshold information to DALDARA was successful.", TestEnvironment.Logged());
             Assert.Contains("POST /greenfeatures.php MasterControlled=1&ClientLoadThreshold=20&ControlledTurnOnDelay=30&ControlledTurnOffDelay=60 -> 1", Received());
         }
 
@@ -110,7 +97,7 @@ namespace DALDARA.EnergyUsageManager.Tests
 
             StartAndWaitForTheGreenPost();
 
-            Assert.Contains("'upsConfigParamsObject' is either null or invalid", Logged());
+            Assert.Contains("'upsConfigParamsObject' is either null or invalid", TestEnvironment.Logged());
             Assert.DoesNotContain("greenfeatures", Received());
         }
 

@@ -57,6 +57,19 @@ namespace DALDARA.EnergyUsageManager.Tests
         }
 
         [Fact]
+        public void RestartOnTheInstallDayKeepsTheCustomisedCostWithoutAnError()
+        {
+            TestEnvironment.Key("Settings").SetValue("ApplicationStartCount", 1);
+            TestEnvironment.Key("Settings").SetValue("IsCostPerUnitCustomized", 1);
+            TestEnvironment.Execute("INSERT INTO EnergyUsageLog VALUES (" + TestEnvironment.Sql(DateTime.Today) + ", NULL, 0.18, 0, 'False')");
+
+            TestEnvironment.RunOnThread(HostApplication.Start);
+
+            Assert.DoesNotContain("ERROR", TestEnvironment.Logged());
+            Assert.Equal(0.18, TestEnvironment.Query("SELECT Cost FROM EnergyUsageLog").Rows[0][0]);
+        }
+
+        [Fact]
         public void StopClosesTheOpenRowAndMovesTheDayIntoTheLog()
         {
             DateTime now = DateTime.Now;

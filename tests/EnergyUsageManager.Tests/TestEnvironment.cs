@@ -46,6 +46,7 @@ namespace DALDARA.EnergyUsageManager.Tests
             WriteUpsStatus(25, 600);
             ControllerField.SetValue(null, null);
             Helper.blnIsFirstTimePoll = true;
+            Helper.blnIsForwardDateTransition = true;
         }
 
         internal static void StopTimers()
@@ -102,6 +103,19 @@ namespace DALDARA.EnergyUsageManager.Tests
             {
                 connection.Open();
                 new OdbcCommand(strSql, connection).ExecuteNonQuery();
+            }
+        }
+
+        internal static string Logged()
+        {
+            if (!File.Exists(LogFile))
+            {
+                return string.Empty;
+            }
+            // shared for writing, so that the logger can go on appending while the test reads
+            using (StreamReader reader = new StreamReader(new FileStream(LogFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
             }
         }
 
