@@ -422,7 +422,14 @@ namespace DALDARA.EnergyUsageManager
             try
             {
                 Helper.objLogger.LogInformation("HostApplication", "InitiatePollingTimerAfterDelay", "Initiating Data Synchronizer.");
-                InitiateDataSynchronizer(false);
+                try
+                {
+                    InitiateDataSynchronizer(false);
+                }
+                catch (Exception ex)
+                {
+                    Helper.objLogger.LogError("HostApplication", "InitiatePollingTimerAfterDelay", ex, "Data synchronizer encountered an exception. Polling for load changes will still be started. Exception Message: " + ex.Message);
+                }
                 Helper.pollerInitiator = new Timer();
                 Helper.pollerInitiator.Elapsed += new ElapsedEventHandler(StartPollingTimer);
                 // Initiate the timer interval to 2 mins.
@@ -629,7 +636,14 @@ namespace DALDARA.EnergyUsageManager
                                     if (blnIsDateTransition)
                                     {
                                         UpdateDatabaseOnDateTransition(false);
-                                        InitiateDataSynchronizer(true);
+                                        try
+                                        {
+                                            InitiateDataSynchronizer(true);
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            Helper.objLogger.LogError("HostApplication", "DataPoller", ex, "Data synchronizer encountered an exception. Polling for load changes will go on. Exception Message: " + ex.Message);
+                                        }
                                     }
                                 }
                             }

@@ -131,6 +131,21 @@ namespace DALDARA.EnergyUsageManager.Tests
         }
 
         [Fact]
+        public void ASynchroniserFailureNeitherKeepsPollingFromStartingNorRepeatsTheChangeOfDate()
+        {
+            FieldInfo lastPoll = typeof(HostApplication).GetField("serviceStartDateTime", BindingFlags.NonPublic | BindingFlags.Static);
+            TestEnvironment.Key("Settings").SetValue("AdvancedUPS", 1);
+            TestEnvironment.Key("Settings").SetValue("Application Data Collection", "yes");
+
+            TestEnvironment.RunOnThread(HostApplication.Start);
+            Assert.True(Helper.pollerInitiator.Enabled);
+
+            lastPoll.SetValue(null, DateTime.Today.AddHours(-1));
+            HostApplication.StartPollingTimer(null, null);
+            TestEnvironment.WaitFor(() => ((DateTime)lastPoll.GetValue(null)).Date == DateTime.Today);
+        }
+
+        [Fact]
         public void HandedOverSettingsAreWrittenToTheRegistryAndTheStoreDeleted()
         {
             string strStore = TestEnvironment.Folder + "/\\DaldaraTempReg";
