@@ -33,6 +33,17 @@ namespace DALDARA.EnergyUsageManager.Tests
         }
 
         [Fact]
+        public void FirstStartInACountryWithoutFactorsGoesOnWithoutAnError()
+        {
+            TestEnvironment.Execute("DELETE FROM CountryCostMap WHERE Country = 'US'");
+
+            TestEnvironment.RunOnThread(HostApplication.Start);
+
+            Assert.DoesNotContain("ERROR", TestEnvironment.Logged());
+            Assert.Equal("EN", TestEnvironment.Key("Settings").GetValue("ProductLanguage"));
+        }
+
+        [Fact]
         public void LaterStartMovesEarlierRowsIntoTheirDayAndCarriesTheCustomisedCost()
         {
             DateTime yesterday = DateTime.Today.AddDays(-1);

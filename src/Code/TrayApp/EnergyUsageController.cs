@@ -1361,7 +1361,13 @@ namespace DALDARA.EnergyUsageManager
         {
             string strCurrentThreadLanguage = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
             string strCountryName = HostApplication.GetCountryInfoAndUpdateRegistry();
-            double unitCostValue = Convert.ToDouble(GetRowForAGivenIndex(Helper.strCountryToCostMapTable, strCountryName)[Helper.strCountryColumnUnitCost]);
+            DataRow dataRowCountry2CostMap = GetRowForAGivenIndex(Helper.strCountryToCostMapTable, strCountryName);
+            if (dataRowCountry2CostMap == null)
+            {
+                Helper.objLogger.LogWarning("EnergyUsageController", "InsertDefaultCostPerUnitPowerToLog", "Unable to find a record in 'CountryCostMap' table for the given country with name: " + strCountryName + ". No cost per unit power is logged for this date.");
+                return;
+            }
+            double unitCostValue = Convert.ToDouble(dataRowCountry2CostMap[Helper.strCountryColumnUnitCost]);
             UpdateCostPerUnit(unitCostValue, true);
         }
 
