@@ -223,7 +223,7 @@ namespace DALDARA.EnergyUsageManager
                 {
                     throw new ArgumentException("Argument should be a positive integer.", "days");
                 }
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     BuildDataset();
                     DataView dataView = new DataView(energyUsageMemDataset.Tables[strTableName]);
@@ -273,7 +273,7 @@ namespace DALDARA.EnergyUsageManager
                 {
                     throw new ArgumentNullException("strTableName", "Argument is null or empty.");
                 }
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     BuildDataset();
                     DataView dataView = new DataView(energyUsageMemDataset.Tables[strTableName]);
@@ -315,7 +315,7 @@ namespace DALDARA.EnergyUsageManager
                     throw new ArgumentNullException("strTableName", "Argument is null or empty.");
                 }
 
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     BuildDataset();
                     totalRecords = energyUsageMemDataset.Tables[strTableName].Rows.Count;
@@ -346,7 +346,7 @@ namespace DALDARA.EnergyUsageManager
 
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     DataView dataView = new DataView(energyUsageMemDataset.Tables[Helper.strEnergyUsageLogTable]);
                     string strFilterCriteria = "LOGDate >= " + "'" + strFirstDayOfWeek + "'";
@@ -385,7 +385,7 @@ namespace DALDARA.EnergyUsageManager
 
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     DataView dataView = new DataView(energyUsageMemDataset.Tables[strTableName]);
                     string strFilterCriteria = Helper.strEnergyUsageLogColumnSubmittedToDALDARA + " <> " + "'" + bool.TrueString + "'" + " AND " + Helper.strEnergyUsageLogPrimaryKeyColumnName + " <> " + "'" +DateTime.Now.ToShortDateString() + "'" ;
@@ -651,7 +651,7 @@ namespace DALDARA.EnergyUsageManager
             }
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     DataView dataView = new DataView(dtRowsNotSubmittedToDALDARA);
                     string strFilterCriteria = Helper.strEnergyUsageLogPrimaryKeyColumnName + " >= " + "'" + strWeekFirstDay + "'" + " AND " + Helper.strEnergyUsageLogPrimaryKeyColumnName + " <= " + "'" + strWeekLastDay + "'";
@@ -702,7 +702,7 @@ namespace DALDARA.EnergyUsageManager
                         if (Constants.iSUCCESSFUL == strWeblogPostReturnValue)
                         {
                             Helper.objLogger.LogInformation("EnergyUsageController", "PostEnergyUsageLogDataToDALDARAServer", "Posting energy usage information was successful. Updating the 'SubmittedToDALDARA' field to True.");
-                            lock (energyUsageMemDataset)
+                            lock (dbConnection)
                             {
                                 // Retrieve the cached row that needs to be updated   
                                 DataRow rowToUpdate = energyUsageMemDataset.Tables[Helper.strEnergyUsageLogTable].Rows.Find(dr["LOGDate"]);
@@ -908,7 +908,7 @@ namespace DALDARA.EnergyUsageManager
                 {
                     throw new ArgumentNullException("tableToDeleteFrom", "Argument is null.");
                 }
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     DataRow drToDel = energyUsageMemDataset.Tables[tableName].Rows.Find(strPrimaryKey);
 
@@ -1209,7 +1209,7 @@ namespace DALDARA.EnergyUsageManager
         {
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     DataRow newRowToInsertInMemoryDb = energyUsageMemDataset.Tables[dataTable].NewRow();
                     DataSet addedRow = null;
@@ -1426,7 +1426,7 @@ namespace DALDARA.EnergyUsageManager
         {
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     if (0 < costPerUnit)
                     {
@@ -1499,7 +1499,7 @@ namespace DALDARA.EnergyUsageManager
             double unitCost = -1;
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     BuildDataset();
                     string countryName = HostApplication.GetCountryInfoAndUpdateRegistry();
@@ -1543,7 +1543,7 @@ namespace DALDARA.EnergyUsageManager
 
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     BuildDataset();
                     DateTime currentDate = DateTime.Now;
@@ -1588,7 +1588,7 @@ namespace DALDARA.EnergyUsageManager
             RegistryKey webServicesKey = null;
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     webServicesKey = Helper.regHandler.GetRegKeyHandle(Helper.strRegWebServices);
                     string strRegDaldaraWebserverUrl = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegDaldaraUrl, webServicesKey));
@@ -1690,7 +1690,7 @@ namespace DALDARA.EnergyUsageManager
                             {
                                 if (Convert.ToString(etor.Key) != Helper.strCountryPrimaryKeyColumnName)
                                 {
-                                    lock (energyUsageMemDataset)
+                                    lock (dbConnection)
                                     {
                                         UpdateAnEntryInCache(Helper.strCountryToCostMapTable, rowCostMap, Convert.ToString(etor.Key), etor.Value);
                                         if (blnDateStampUpdated == false)
@@ -1751,7 +1751,7 @@ namespace DALDARA.EnergyUsageManager
         {
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     string currentDate = timeOfChangeInLoad.ToShortDateString();
                     DataRow rowCurrentEnergyUsage = null;
@@ -1810,7 +1810,7 @@ namespace DALDARA.EnergyUsageManager
             Helper.objLogger.LogInformation("EnergyUsageController", "MoveOldEntriesToLogState", "Entered MoveOldEntriesToLogState()");
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     if (energyUsageMemDataset != null)
                     {
@@ -1859,7 +1859,7 @@ namespace DALDARA.EnergyUsageManager
         {
             try
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     if (energyUsageMemDataset != null)
                     {
@@ -1934,7 +1934,7 @@ namespace DALDARA.EnergyUsageManager
         {
             if (HostApplication.objUIControl.MGDIsDevicePresent() == true)
             {
-                lock (energyUsageMemDataset)
+                lock (dbConnection)
                 {
                     // everytime the program starts, get the current load and enter it in the database with first PercentLoad as 0... Just a dummy
                     // Enter the current date as the first start date (start date will have some value) and the energy consumed will be 0 (just put some dummy value)
@@ -2142,7 +2142,7 @@ namespace DALDARA.EnergyUsageManager
             {
                 if (energyUsageMemDataset != null)
                 {
-                    lock (energyUsageMemDataset)
+                    lock (dbConnection)
                     {
                         if (energyUsageMemDataset.Tables[dataTable].Rows.Count > 0)
                         {
