@@ -1038,6 +1038,7 @@ namespace DALDARA.EnergyUsageManager
         {
             DataSet energyUsageDataSet = new DataSet(Helper.strCurrentEnergyUsageTable);
             DataSet energyUsageDeletedDataSet = new DataSet(Helper.strCurrentEnergyUsageTable);
+            OdbcTransaction odcTransaction = null;
             try
             {
                 if (energyUsageMemDataset != null)
@@ -1053,7 +1054,9 @@ namespace DALDARA.EnergyUsageManager
                         SetPrimaryKey(ref energyUsageDataSet, Helper.strCurrentEnergyUsageTable, Helper.strCurrentPrimaryKeyColumnName);
 
                         // Delete the ODBC table first ; export import fastest.
+                        odcTransaction = dbConnection.ConnectionObject.BeginTransaction();
                         OdbcCommand odcDelCmd = dbConnection.ConnectionObject.CreateCommand();
+                        odcDelCmd.Transaction = odcTransaction;
                         odcDelCmd.CommandText = "Delete * from " + Helper.strCurrentEnergyUsageTable;
                         odcDelCmd.ExecuteNonQuery();
 
@@ -1078,6 +1081,7 @@ namespace DALDARA.EnergyUsageManager
                         int Rowcount = 0;
                         OdbcDataAdapter adp = new OdbcDataAdapter();
                         OdbcCommand comd = dbConnection.ConnectionObject.CreateCommand();
+                        comd.Transaction = odcTransaction;
                         string strFilterCriteria = Helper.strCurrentPrimaryKeyColumnName + ">" + "'" + DateTime.Today.AddDays(-1).ToShortDateString() + "'";
                         foreach (DataRow row in dt.Select(strFilterCriteria))
                         {
@@ -1100,6 +1104,8 @@ namespace DALDARA.EnergyUsageManager
                             adp.Update(dsDeletedRow, Helper.strCurrentEnergyUsageTable);
                             energyUsageDeletedDataSet.AcceptChanges();
                         }
+                        odcTransaction.Commit();
+                        odcTransaction = null;
                         string strLog = "Out from loop Time : " + System.DateTime.Now + " No. of rows " + Rowcount ;
                         Helper.objLogger.LogInformation("EnergyUsageController", "CalculateCumulativeEnergyUsageOnServiceStart", strLog);
                     }
@@ -1109,7 +1115,11 @@ namespace DALDARA.EnergyUsageManager
             }
             catch (Exception ex)
             {
-                Helper.objLogger.LogInformation("EnergyUsageController", "CalculateCumulativeEnergyUsageOnServiceStart", ex.Message);
+                if (odcTransaction != null)
+                {
+                    odcTransaction.Rollback();
+                }
+                Helper.objLogger.LogError("EnergyUsageController", "CalculateCumulativeEnergyUsageOnServiceStart", ex, ex.Message);
                 if (dbConnection != null)
                 {
                     dbConnection.CloseDBConnection();
