@@ -280,10 +280,14 @@ namespace DALDARA.EnergyUsageManager
                     controllerObj = EnergyUsageController.GetInstance();
                     Helper.regHandler = RegistryHandler.GetRegistryHandlerInstance();
 
-                    InitializeBackEnd();
-                    CloseAllCurrentStatusOperations(true);
+                    // The poller works under the same lock; it must not poll while the service closes the current status.
+                    lock (controllerObj)
+                    {
+                        InitializeBackEnd();
+                        CloseAllCurrentStatusOperations(true);
 
-                    StopAllTimers();
+                        StopAllTimers();
+                    }
                 }
 
                 Helper.objLogger.LogInformation("HostApplication", "Stop", "DALDARA Data Service is stopped. ");
