@@ -768,6 +768,14 @@ namespace DALDARA.EnergyUsageManager
                         Helper.currStatusPollingTimer.Stop();                        
                     }
                 }
+                if (Helper.pollerInitiator != null)
+                {
+                    Helper.pollerInitiator.Stop();
+                }
+                if (Helper.footPrintsCleanUpTimer != null)
+                {
+                    Helper.footPrintsCleanUpTimer.Stop();
+                }
             }
             catch (Exception ex)
             {
