@@ -44,7 +44,10 @@ namespace DALDARA.EnergyUsageManager
         /// </Method>
         internal RegistryKey GetRegKeyHandle(string strSubKeyName)
         {
-            return GetBaseRegKeyHandle().OpenSubKey(strSubKeyName, true);
+            using (RegistryKey baseRegKey = GetBaseRegKeyHandle())
+            {
+                return baseRegKey.OpenSubKey(strSubKeyName, true);
+            }
         }
 
         /// <Method>
