@@ -54,20 +54,20 @@ namespace DALDARA.EnergyUsageManager
 
         private static int ObtainApplicationStartCount()
         {
-            int blnFlag = 0;
+            int applicationStartCount = 0;
             try
             {
                 RegistryKey settingsSubKeyHandle = Helper.regHandler.GetRegKeyHandle("Settings");
                 if (settingsSubKeyHandle != null)
                 {
-                    blnFlag = Convert.ToInt32(Helper.regHandler.GetRegKeyValue("ApplicationStartCount", settingsSubKeyHandle));
+                    applicationStartCount = Convert.ToInt32(Helper.regHandler.GetRegKeyValue("ApplicationStartCount", settingsSubKeyHandle));
                 }
             }
             catch (Exception ex)
             {
                 Helper.objLogger.LogError("HostApplication", "ObtainApplicationStartCount", ex, "Application encountered an exception. Exception Message: " + ex.Message);
             }
-            return blnFlag;
+            return applicationStartCount;
         }
 
         private static void IncrementApplicationStartCount()
@@ -630,10 +630,10 @@ namespace DALDARA.EnergyUsageManager
                                 if (currentStatusParams.m_percentLoad != percentLoad || blnIsDateTransition || Helper.blnIsFirstTimePoll || blnIsTimeTransition)
                                 {
                                     percentLoad = currentStatusParams.m_percentLoad;
-                                    double intEnergyUsed = (currentStatusParams.m_percentLoad / 100.0) * currentStatusParams.m_config_active_power;
+                                    double currentLoad = (currentStatusParams.m_percentLoad / 100.0) * currentStatusParams.m_config_active_power;
 
                                     DateTime dtReadTime = System.DateTime.Now;
-                                    controllerObj.UpdateStatusOnLoadChange(Convert.ToInt32(currentStatusParams.m_percentLoad), intEnergyUsed, dtReadTime, false);
+                                    controllerObj.UpdateStatusOnLoadChange(Convert.ToInt32(currentStatusParams.m_percentLoad), currentLoad, dtReadTime, false);
 
                                     if (Helper.blnIsFirstTimePoll) { Helper.blnIsFirstTimePoll = false; }
                                     
@@ -654,12 +654,12 @@ namespace DALDARA.EnergyUsageManager
 
                             UPSConfigurationChanges upsConfiguration = new UPSConfigurationChanges();
 
-                            int graenModeStatus   = controllerObj.GetCurrentGreenModeStatus();
+                            int greenModeStatus   = controllerObj.GetCurrentGreenModeStatus();
                             int thresholdValue    = controllerObj.GetClientLoadThresholdValue();                                
                             int turnOnDelay = -1;
                             int turnOffDelay = -1;
 
-                            upsConfiguration.GreenMode            = graenModeStatus;
+                            upsConfiguration.GreenMode            = greenModeStatus;
                             upsConfiguration.ClientLoadThreshold  = thresholdValue;
                             controllerObj.GetTurnonAndTurnoffDelayValues(out turnOnDelay, out turnOffDelay);
                             
@@ -671,7 +671,7 @@ namespace DALDARA.EnergyUsageManager
                             {
                                 Helper.objLogger.LogInformation("HostApplication", "DataPoller", "Detected change in one of the following ups configurations: ");
                                 Helper.objLogger.LogInformation("HostApplication", "DataPoller", "Previous green mode state was < " + previousGreenModeStatus.ToString() +
-                                                                " > and current state is <" + graenModeStatus.ToString() + ">. ");
+                                                                " > and current state is <" + greenModeStatus.ToString() + ">. ");
                                 Helper.objLogger.LogInformation("HostApplication", "DataPoller", "Previous client load threshold value was <" + previousThresholdValue.ToString() +
                                                                 "> and current client load threshold value is <" + thresholdValue.ToString() + ">");
                                 Helper.objLogger.LogInformation("HostApplication", "DataPoller", "Previous UPS Outlet turn on delay was <" + previousUPSOutletTurnOnDelay.ToString() +
@@ -738,11 +738,11 @@ namespace DALDARA.EnergyUsageManager
                 objUIControl.GetCurrentStatus(currentStatusParams);
 
                 percentLoad = currentStatusParams.m_percentLoad;
-                double intEnergyUsed = (currentStatusParams.m_percentLoad / 100.0) * currentStatusParams.m_config_active_power;
+                double currentLoad = (currentStatusParams.m_percentLoad / 100.0) * currentStatusParams.m_config_active_power;
 
                 DateTime dtReadTime = DateTime.Now;
                 Helper.objLogger.LogInformation("HostApplication", "CloseAllCurrentStatusOperations", "Calling Update Status on Load Changed");
-                controllerObj.UpdateStatusOnLoadChange(Convert.ToInt32(currentStatusParams.m_percentLoad), intEnergyUsed, dtReadTime, true);
+                controllerObj.UpdateStatusOnLoadChange(Convert.ToInt32(currentStatusParams.m_percentLoad), currentLoad, dtReadTime, true);
 
                 Helper.objLogger.LogInformation("HostApplication", "CloseAllCurrentStatusOperations", "Calling UpdateDatabaseOnDateTransition(true)");
                 UpdateDatabaseOnDateTransition(true);
