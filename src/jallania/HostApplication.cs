@@ -118,7 +118,7 @@ namespace DALDARA.EnergyUsageManager
                 serviceStartDateTime = System.DateTime.Now;
                 IncrementApplicationStartCount();
 
-                if (ObtainApplicationStartCount() == 1)
+                if (ObtainApplicationStartCount() == Helper.APP_COUNT_FIRST)
                 {
                     InsertDefaultCostPerUnitPowerToLog();
                     controllerObj.UpdateInitialLoadForFirstRow();
@@ -307,7 +307,7 @@ namespace DALDARA.EnergyUsageManager
             {
                 RegistryKey settingsKeyHandle = Helper.regHandler.GetRegKeyHandle("Settings");
 
-                strCountry = System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName.ToString();
+                strCountry = System.Globalization.RegionInfo.CurrentRegion.TwoLetterISORegionName;
                 Helper.objLogger.LogInformation("HostApplication", "GetCountryInfoAndUpdateRegistry", "Determined Current region/country as: " + strCountry);
             }
             catch (Exception ex)
@@ -353,7 +353,7 @@ namespace DALDARA.EnergyUsageManager
             }
 
             // if this is a month switch OR app is running for the first time
-            if (intAppDataCollectionAllowed == 1)
+            if (intAppDataCollectionAllowed == Constants.iDataSubmitionToDALDARAEnabled)
             {
                 Helper.objLogger.LogInformation("HostApplication", "InitiatePollingTimerAfterDelay", "Application data collection is enabled. Checking for Country to green parameters synchronization.");
                 if ((strSyncDate == null || strSyncDate == string.Empty) || ((todaysDate.Day == 1) &&
@@ -375,7 +375,7 @@ namespace DALDARA.EnergyUsageManager
             if (blnIsOnDateTransition)
             {
                 // if app data collection is allowed and today is Sunday.
-                if (intAppDataCollectionAllowed == 1)
+                if (intAppDataCollectionAllowed == Constants.iDataSubmitionToDALDARAEnabled)
                 {
                     DayOfWeek dayOfWeek = System.DateTime.Now.DayOfWeek;
                     if ("Sunday".Equals(dayOfWeek.ToString()))
@@ -611,7 +611,7 @@ namespace DALDARA.EnergyUsageManager
                             }
                             else
                             {
-                                if ((Helper.totalDataPollsPerMinute != 1) && (Helper.totalDataPollsPerMinute <= 15))
+                                if ((Helper.totalDataPollsPerMinute != 1) && (Helper.totalDataPollsPerMinute <= Helper.MAX_POSSIBLE_POLLS_PER_MINUTE))
                                 {
                                     if (!((serviceStartDateTime.Hour == DateTime.Now.Hour) && (serviceStartDateTime.Minute == DateTime.Now.Minute)))
                                     {
@@ -690,7 +690,7 @@ namespace DALDARA.EnergyUsageManager
 
                             serviceStartDateTime = System.DateTime.Now;
 
-                            if (Helper.totalDataPollsPerMinute >= 15)
+                            if (Helper.totalDataPollsPerMinute >= Helper.MAX_POSSIBLE_POLLS_PER_MINUTE)
                             {
                                 Helper.totalDataPollsPerMinute = 0;
                             }
