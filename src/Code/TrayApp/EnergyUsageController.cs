@@ -588,19 +588,19 @@ namespace DALDARA.EnergyUsageManager
                         webServicesKey = Helper.regHandler.GetRegKeyHandle(Helper.strRegWebServices);
                         string strRegDaldaraWebserverUrl = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegDaldaraUrl, webServicesKey));
 
-                        string strLogDate;
+                        string strRegScriptName;
                         IDictionaryEnumerator iDictEnum = cumulatedEnergyUsage.GetEnumerator();
                         while (iDictEnum.MoveNext())
                         {
                             try
                             {
-                                strLogDate = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegEnergyUsage, webServicesKey));
+                                strRegScriptName = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegEnergyUsage, webServicesKey));
                                 string strPostDataString = Helper.strEnergyUsageLogPrimaryKeyColumnName + "=" + iDictEnum.Key.ToString() + "&" +
                                                             Helper.strEnergyUsageLogColumnEnergyConsumed + "="+ (iDictEnum.Value as EnergyLogInfo).EnergyConsumed.ToString() + "&" +
                                                             Helper.strEnergyUsageLogColumnEnergyCost + "=" + (iDictEnum.Value as EnergyLogInfo).TotalCost.ToString();
                                 Helper.objLogger.LogInformation("EnergyUsageController", "PostTotalEnergyConsumedAndCostToDALDARAWebServer", "Posting the energy usage information to DALDARA Webserver <" + strRegDaldaraWebserverUrl + "> with data <" + strPostDataString + ">.");
-                                int strWeblogPostReturnValue = Convert.ToInt32(ServiceRequest.PostData(strRegDaldaraWebserverUrl, strLogDate, strPostDataString));
-                                if (Constants.iSUCCESSFUL == strWeblogPostReturnValue)
+                                int weblogPostReturnValue = Convert.ToInt32(ServiceRequest.PostData(strRegDaldaraWebserverUrl, strRegScriptName, strPostDataString));
+                                if (Constants.iSUCCESSFUL == weblogPostReturnValue)
                                 {
                                     Helper.objLogger.LogInformation("EnergyUsageController", "PostTotalEnergyConsumedAndCostToDALDARAWebServer", "Posting energy usage information was successful, local database will be updated.");
                                     FindRecordsAndMarkWeeklySubmitStatusInLogDB(iDictEnum.Key.ToString());
@@ -689,17 +689,17 @@ namespace DALDARA.EnergyUsageManager
                     RegistryKey webServicesKey = null;
                     webServicesKey = Helper.regHandler.GetRegKeyHandle(Helper.strRegWebServices);
                     string strRegDaldaraWebserverUrl = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegDaldaraUrl, webServicesKey));
-                    string strLogDate;
+                    string strRegScriptName;
 
                     foreach (DataRow dr in dtRowsNotSubmittedToDALDARA.Rows)
                     {
-                        strLogDate = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegEnergyUsage, webServicesKey));
+                        strRegScriptName = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegEnergyUsage, webServicesKey));
                         string strPostDataString = Helper.strEnergyUsageLogPrimaryKeyColumnName + "=" + Convert.ToString(dr[Helper.strEnergyUsageLogPrimaryKeyColumnName]) + "&" +
                                                Helper.strEnergyUsageLogColumnEnergyConsumed + "=" + Convert.ToString(dr[Helper.strEnergyUsageLogColumnEnergyConsumed]) + "&" +
                                                Helper.strEnergyUsageLogColumnEnergyCost + "=" + Convert.ToString(dr[Helper.strEnergyUsageLogColumnEnergyCost]);
 
-                        int strWeblogPostReturnValue = Convert.ToInt32(ServiceRequest.PostData(strRegDaldaraWebserverUrl, strLogDate, strPostDataString));
-                        if (Constants.iSUCCESSFUL == strWeblogPostReturnValue)
+                        int weblogPostReturnValue = Convert.ToInt32(ServiceRequest.PostData(strRegDaldaraWebserverUrl, strRegScriptName, strPostDataString));
+                        if (Constants.iSUCCESSFUL == weblogPostReturnValue)
                         {
                             Helper.objLogger.LogInformation("EnergyUsageController", "PostEnergyUsageLogDataToDALDARAServer", "Posting energy usage information was successful. Updating the 'SubmittedToDALDARA' field to True.");
                             lock (dbConnection)
@@ -1602,11 +1602,11 @@ namespace DALDARA.EnergyUsageManager
                 {
                     webServicesKey = Helper.regHandler.GetRegKeyHandle(Helper.strRegWebServices);
                     string strRegDaldaraWebserverUrl = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegDaldaraUrl, webServicesKey));
-                    string strRegTableName = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegEnergyParams, webServicesKey));
+                    string strRegScriptName = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegEnergyParams, webServicesKey));
                     string strCountryName = HostApplication.GetCountryInfoAndUpdateRegistry();
                     string strCountryParams = "country=" + strCountryName;
                     Helper.objLogger.LogInformation("EnergyUsageController", "SynchronizeCountryToCostFactors", "Requesting information from the server < " + strRegDaldaraWebserverUrl + " > for the country <" + country + ">");
-                    string strGetReturnStringForSelectedCountry = ServiceRequest.GetData(strRegDaldaraWebserverUrl, strRegTableName, strCountryParams);
+                    string strGetReturnStringForSelectedCountry = ServiceRequest.GetData(strRegDaldaraWebserverUrl, strRegScriptName, strCountryParams);
 
                     if (strGetReturnStringForSelectedCountry != null && strGetReturnStringForSelectedCountry != string.Empty)
                     {
@@ -2340,12 +2340,12 @@ namespace DALDARA.EnergyUsageManager
         /// </Method>
         internal void SubmitGreenModeStateAndThresholdChangeToDALDARA(UPSConfigurationChanges upsConfigValues)
         {
-            RegistryKey webServicesKey = null;
+            RegistryKey regKeySettings = null;
             int appDataRegValue = -1;
             try
             {
-                webServicesKey = Helper.regHandler.GetRegKeyHandle(Helper.strRegSettings);
-                appDataRegValue = Convert.ToInt32(Helper.regHandler.GetRegKeyValue(Helper.strRegAppDataCollection, webServicesKey));
+                regKeySettings = Helper.regHandler.GetRegKeyHandle(Helper.strRegSettings);
+                appDataRegValue = Convert.ToInt32(Helper.regHandler.GetRegKeyValue(Helper.strRegAppDataCollection, regKeySettings));
             }
             catch (Exception e)
             {
@@ -2375,7 +2375,7 @@ namespace DALDARA.EnergyUsageManager
         {
             RegistryKey webServicesKey = null;
             string strRegDaldaraWebserverUrl;
-            string strRegTableName;
+            string strRegScriptName;
             int greenModeStatus = Constants.iInvalidlaueForApplyingChanges;
             int clientLoadThreshold = Constants.iInvalidlaueForApplyingChanges;
             int upsTurnOnDelayValue = Constants.iInvalidlaueForApplyingChanges;
@@ -2399,7 +2399,7 @@ namespace DALDARA.EnergyUsageManager
 
                 webServicesKey = Helper.regHandler.GetRegKeyHandle(Helper.strRegWebServices);
                 strRegDaldaraWebserverUrl = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegDaldaraUrl, webServicesKey));
-                strRegTableName = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegGreenFeatures, webServicesKey));
+                strRegScriptName = Convert.ToString(Helper.regHandler.GetRegKeyValue(Helper.strRegGreenFeatures, webServicesKey));
 
                 string strPostDataString = "MasterControlled=" + Convert.ToString(greenModeStatus) + "&" +
                                            "ClientLoadThreshold=" + Convert.ToString(clientLoadThreshold) + "&" +
@@ -2409,7 +2409,7 @@ namespace DALDARA.EnergyUsageManager
                 Helper.objLogger.LogInformation("EnergyUsageController", "PostGreenModeStateChangeToDALDARA","Submitting green mode status of < " + greenModeStatus.ToString() + " > and threshold of <" + clientLoadThreshold.ToString() + "> to DALDARA database.");
                 Helper.objLogger.LogInformation("EnergyUsageController", "PostGreenModeStateChangeToDALDARA", "Submitting Ups Turn On Delay value of < " + upsTurnOnDelayValue.ToString() + " > and UPS Turn off delay  value of <" + upsTurnOffDelayValue.ToString() + "> to DALDARA database.");
                 Helper.objLogger.LogInformation("EnergyUsageController", "PostGreenModeStateChangeToDALDARA", "Post Data String : < " + strPostDataString + "> + to Server : <" + strRegDaldaraWebserverUrl + ">.");
-                int successStatus = Convert.ToInt32(ServiceRequest.PostData(strRegDaldaraWebserverUrl, strRegTableName, strPostDataString));
+                int successStatus = Convert.ToInt32(ServiceRequest.PostData(strRegDaldaraWebserverUrl, strRegScriptName, strPostDataString));
                 if (Constants.iSUCCESSFUL == successStatus)
                 {
                     Helper.objLogger.LogInformation("EnergyUsageController", "PostGreenModeStateAndThresholdChangeToDALDARA", "Posting green mode status and client load threshold information to DALDARA was successful.");
