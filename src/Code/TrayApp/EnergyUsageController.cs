@@ -176,9 +176,8 @@ namespace DALDARA.EnergyUsageManager
         {
             try
             {
-                DataTable pkTable = memDataSet.Tables[tableName];
                 DataColumn[] pkForTable = new DataColumn[1];
-                DataColumn column; ;
+                DataColumn column;
 
                 column = memDataSet.Tables[tableName].Columns[pkColumn];
                 column.ColumnName = pkColumn;
@@ -198,8 +197,7 @@ namespace DALDARA.EnergyUsageManager
         private DateTime GetStartDate(DateTime currentDateTime, int days)
         {
             TimeSpan tsOneLogRow = new TimeSpan(days, 0, 0, 0);
-            DateTime msgTime = (DateTime)(currentDateTime.Subtract(tsOneLogRow));
-            return msgTime;
+            return currentDateTime.Subtract(tsOneLogRow);
         }
 
         #region Methods that perform database read operations on the cache
@@ -235,7 +233,6 @@ namespace DALDARA.EnergyUsageManager
                     string strFilterCriteria = "LOGDate >= " + "'" + strOldDateTime + "'" + " and " + "LOGDate < " + "'" + strCurrentDateTime + "'";
 
                     dataView.RowFilter = strFilterCriteria;
-                    DataRow[] dataRows = new DataRow[dataView.Count];
                     dataTable = dataView.ToTable(strTableName);
                 }
             }
@@ -282,7 +279,6 @@ namespace DALDARA.EnergyUsageManager
                     string strFilterCriteria = "LOGDate >= " + "'" + strStartDateTime + "'" + " and " + "LOGDate <= " + "'" + strEndDateTime + "'";
 
                     dataView.RowFilter = strFilterCriteria;
-                    DataRow[] dataRows = new DataRow[dataView.Count];
                     dataTable = dataView.ToTable(strTableName);
 
                 }
@@ -391,7 +387,6 @@ namespace DALDARA.EnergyUsageManager
                     string strFilterCriteria = Helper.strEnergyUsageLogColumnSubmittedToDALDARA + " <> " + "'" + bool.TrueString + "'" + " AND " + Helper.strEnergyUsageLogPrimaryKeyColumnName + " <> " + "'" +DateTime.Now.ToShortDateString() + "'" ;
 
                     dataView.RowFilter = strFilterCriteria;
-                    DataRow[] rows = new DataRow[dataView.Count];
 
                     dataTable = dataView.ToTable(strTableName);
                 }
@@ -442,7 +437,6 @@ namespace DALDARA.EnergyUsageManager
 
 
                     dataView.RowFilter = strFilterCriteria;
-                    DataRow[] rows = new DataRow[dataView.Count];
                     weekDataTable = dataView.ToTable(Helper.strEnergyUsageLogTable);
 
                     EnergyLogInfo energyConsumedAndCostInfoForAnEntireWeek = GetCumulativeCostAndEnergyConsumed(weekDataTable );
@@ -1247,7 +1241,7 @@ namespace DALDARA.EnergyUsageManager
                             CommitToDB(strSelectQuery, addedRow, dataTable);
                             break;
                         case Helper.strEnergyUsageLogTable:
-                            string strLogDate = string.Format("{0:MM/dd/yyyy}", DateTime.Now.ToShortDateString());
+                            string strLogDate = DateTime.Now.ToShortDateString();
                             newRowToInsertInMemoryDb[Helper.strEnergyUsageLogColumnCost] = columnValueMap[Helper.strEnergyUsageLogColumnCost];
                             newRowToInsertInMemoryDb[Helper.strEnergyUsageLogPrimaryKeyColumnName] = strLogDate;
                             newRowToInsertInMemoryDb[Helper.strEnergyUsageLogColumnEnergyCost] = 0;
@@ -1369,7 +1363,6 @@ namespace DALDARA.EnergyUsageManager
         /// </Method>
         internal void InsertDefaultCostPerUnitPowerToLog()
         {
-            string strCurrentThreadLanguage = System.Threading.Thread.CurrentThread.CurrentCulture.Name;
             string strCountryName = HostApplication.GetCountryInfoAndUpdateRegistry();
             DataRow dataRowCountry2CostMap = GetRowForAGivenIndex(Helper.strCountryToCostMapTable, strCountryName);
             if (dataRowCountry2CostMap == null)
@@ -1638,7 +1631,7 @@ namespace DALDARA.EnergyUsageManager
                                     if (Constants.strDecimalSeperator != strDecimalSeperator)
                                     {
                                         keyValue[1] = keyValue[1].Replace(Constants.strDecimalSeperator, strDecimalSeperator); // Replace decimal with a , for unit cost
-                                        Helper.objLogger.LogInformation("EnergyUsageController","SynchronizeCountryToCostFactors", "Unit cost after replacing the currency decimal seperator "+ keyValue[1].ToString());
+                                        Helper.objLogger.LogInformation("EnergyUsageController","SynchronizeCountryToCostFactors", "Unit cost after replacing the currency decimal seperator "+ keyValue[1]);
                                     }
                                     else
                                     {
@@ -1741,7 +1734,7 @@ namespace DALDARA.EnergyUsageManager
             if (Constants.strDecimalSeperator != strDecimalSeperator)
             {
                 strWithDecimalSeperator = stringBeforeReplace.Replace(Constants.strDecimalSeperator, strDecimalSeperator);
-                Helper.objLogger.LogInformation("EnergyUsageController","ReplaceWithDecimalSeperator"," Value after replacing . with decimal seperator-->"+strWithDecimalSeperator.ToString());
+                Helper.objLogger.LogInformation("EnergyUsageController","ReplaceWithDecimalSeperator"," Value after replacing . with decimal seperator-->"+strWithDecimalSeperator);
             }
             else
             {
