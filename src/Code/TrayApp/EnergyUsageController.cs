@@ -442,7 +442,7 @@ namespace DALDARA.EnergyUsageManager
                     EnergyLogInfo energyConsumedAndCostInfoForAnEntireWeek = GetCumulativeCostAndEnergyConsumed(weekDataTable );
                     weeklyCumulatedEnergyUsage.Add(strFirstDayOfWeek, energyConsumedAndCostInfoForAnEntireWeek);
 
-                    tempDate = tempDate.AddDays(7); // Move to the next week.
+                    tempDate = tempDate.AddDays(Helper.APP_MAX_DAYS_IN_A_WEEK); // Move to the next week.
                     blnFirstWeekOnly = false;
                 }
 
@@ -769,7 +769,7 @@ namespace DALDARA.EnergyUsageManager
                         energyLogInfo.NumberOfTreesToBePlanted = (energyLogInfo.CarbonEmission / Convert.ToDouble(dataRowCountry2CostMap[Helper.strCountryColumnTreesAbsorbtion]));
                         Helper.objLogger.LogInformation("EnergyUsageController","GetCumulativeCostAndEnergyConsumed", "No. of trees to be planted value that will be returned for the GUI: <"+energyLogInfo.NumberOfTreesToBePlanted.ToString()+">");
                         
-                        energyLogInfo.HoursForCFLBulb = ((energyLogInfo.EnergyConsumed / Convert.ToDouble(dataRowCountry2CostMap[Helper.strCountryColumnBulbUsage])) * 1000);
+                        energyLogInfo.HoursForCFLBulb = ((energyLogInfo.EnergyConsumed / Convert.ToDouble(dataRowCountry2CostMap[Helper.strCountryColumnBulbUsage])) * Helper.KILO_VALUE_CONSTANT);
                         Helper.objLogger.LogInformation("EnergyUsageController","GetCumulativeCostAndEnergyConsumed", "Hours of CFL bulb value that will be returned for the GUI: <"+energyLogInfo.HoursForCFLBulb.ToString()+">");
                         
                     }
@@ -849,20 +849,20 @@ namespace DALDARA.EnergyUsageManager
             {
                 if (logInfo != null)
                 {
-                    if (totalDays == 1)//Last one day
+                    if (totalDays == Helper.DURATION_LAST_DAY)//Last one day
                     {
                         Helper.objLogger.LogInformation("EnergyUsageController", "CalculateTreesFactorForGivenDuration", "Factoring trees with 365 since request is for last day.");
-                        logInfo.NumberOfTreesToBePlanted = logInfo.NumberOfTreesToBePlanted * 365;
+                        logInfo.NumberOfTreesToBePlanted = logInfo.NumberOfTreesToBePlanted * Helper.NUMBER_OF_DAYS_IN_A_YEAR;
                     }
-                    else if (totalDays == 7) // Last 7 days
+                    else if (totalDays == Helper.DURATION_LAST_WEEK) // Last 7 days
                     {
                         Helper.objLogger.LogInformation("EnergyUsageController", "CalculateTreesFactorForGivenDuration", "Factoring trees with 52 since request is for last week.");
-                        logInfo.NumberOfTreesToBePlanted = logInfo.NumberOfTreesToBePlanted * 52;
+                        logInfo.NumberOfTreesToBePlanted = logInfo.NumberOfTreesToBePlanted * Helper.NUMBER_OF_WEEKS_IN_A_YEAR;
                     }
-                    else if (totalDays > 7 && totalDays <= 32) //Last month's days... INtentionally chooses 32 since its the maximum number
+                    else if (totalDays > Helper.DURATION_LAST_WEEK && totalDays <= Helper.MAX_DAYS_IN_A_MONTH_PLUS_1) //Last month's days... INtentionally chooses 32 since its the maximum number
                     {
                         Helper.objLogger.LogInformation("EnergyUsageController", "CalculateTreesFactorForGivenDuration", "Factoring trees with 12 since request is for last month.");
-                        logInfo.NumberOfTreesToBePlanted = logInfo.NumberOfTreesToBePlanted * 12;
+                        logInfo.NumberOfTreesToBePlanted = logInfo.NumberOfTreesToBePlanted * Helper.NUMBER_OF_MONTHS_IN_A_YEAR;
                     }
                     else // Above 32 Days
                     {
@@ -1777,7 +1777,7 @@ namespace DALDARA.EnergyUsageManager
                             Helper.blnIsForwardDateTransition = true;
                         }
 
-                        double energyConsumedValue = ((Convert.ToDouble(rowCurrentEnergyUsage[Helper.strCurrentColumnLoad])) * totalNumberOfHours) / 1000; // Convert result to KW from Watts
+                        double energyConsumedValue = ((Convert.ToDouble(rowCurrentEnergyUsage[Helper.strCurrentColumnLoad])) * totalNumberOfHours) / Helper.KILO_VALUE_CONSTANT; // Convert result to KW from Watts
 
                         UpdateAnEntryInCache(Helper.strCurrentEnergyUsageTable, rowCurrentEnergyUsage, Helper.strCurrentColumnEndTime, timeOfChangeInLoad);
                         UpdateAnEntryInCache(Helper.strCurrentEnergyUsageTable, rowCurrentEnergyUsage, Helper.strCurrentColumnDuration, totalNumberOfHours);
