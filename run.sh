@@ -45,7 +45,7 @@ write_key "$pcpe/settings" AdvancedUPS int 1 "Application Data Collection" int 1
 write_key "$pcpe/technical data" TestUsage int 1
 
 # The energy log database and the UPS, where missing.
-[ -f "$bin/EnergyLog.mdb" ] || sqlite3 "$bin/EnergyLog.mdb" < "$root/src/Code/TrayApp/EnergyLog.sql"
+[ -f "$bin/EnergyLog.mdb" ] || sqlite3 "$bin/EnergyLog.mdb" < "$root/src/EnergyLog.sql"
 export UPS_STATUS_FILE="$run/ups-status.txt"
 [ -f "$UPS_STATUS_FILE" ] || printf 'PercentLoad=25\nActivePower=600\n' > "$UPS_STATUS_FILE"
 
